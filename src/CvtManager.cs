@@ -1111,6 +1111,7 @@ public void set_status (string _lpSTATUSvalue)
 		  {
 		  lpSTATUSmessagetext = "ERROR - Tag List is Empty; No Tags Defined";
 		  API.log_error(lpSTATUSmessagetext);
+		  API.tcpip_client_close ();
 		  loopFLAG = false;
 		  break;
 		  }
@@ -1142,6 +1143,7 @@ public void set_status (string _lpSTATUSvalue)
 		  {
 		  lpSTATUSmessagetext = "ERROR - Tag List is Empty; No Tags Defined";
 		  API.log_error(lpSTATUSmessagetext);
+		  API.tcpip_client_close ();
 		  loopFLAG = false;
 		  break;
 		  }

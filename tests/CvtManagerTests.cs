@@ -187,6 +187,7 @@ public class CvtManagerTests : IDisposable
 		StartNameServer ("");
 		Assert.Equal (-1, form.do_set_cvt ());
 		Assert.Contains ("ERROR - Tag List is Empty; No Tags Defined", Log);
+		Assert.False (API.tcpip_client_is_open ());
 	}
 
 	[Fact]
