@@ -68,7 +68,7 @@ public void set_status (string _lpSTATUSvalue)
 		private static bool   flgONEminute    = false;
 		private static bool   flgSHUTdown     = false;
 		private static bool   flgSTOPdata     = false;
-		private static bool   miscFLAG0001    = true;
+		private static bool   flgWARNstopDATA = true;
 		private static int    cntrVISUALupdate  = 0;
 		private static int    cntrONEsecond     = 0;
 		private static int    cntrTHREEsecond   = 0;
@@ -262,7 +262,7 @@ public void set_status (string _lpSTATUSvalue)
 		cntrTENsecond     = 0;
 		cntrTHIRTYsecond  = 0;
 		cntrONEminute     = 0;
-		miscFLAG0001      = true;
+		flgWARNstopDATA   = true;
 		flgVISUALupdate   = false;
 		flgONEsecond      = false;
 		flgTHREEsecond    = false;
@@ -330,10 +330,10 @@ public void set_status (string _lpSTATUSvalue)
 		  if (theSHUTDOWNcntr > 1)
 		    {
 		    flgSTOPdata = true;
-		    if (log_debug && miscFLAG0001)
+		    if (log_debug && flgWARNstopDATA)
 		      {
-		      // Clearing miscFLAG0001 makes the "stop data" warning appear only once per run.
-		      miscFLAG0001 = false;
+		      // Clearing flgWARNstopDATA makes the "stop data" warning appear only once per run.
+		      flgWARNstopDATA = false;
 		      log_msg = "  DEBUG -- The 'STOP DATA' flag has been asserted";
 		      API.log_warning (log_msg);
 		      }
